@@ -64,7 +64,7 @@ namespace RadioPlayer
 		{
 			var s = new StationRow(_stations.Add());
 			this.gridStations.Rows.Add(s);
-			s.Cells[0].Selected = true;
+			this.gridStations.CurrentCell = s.Cells[0];
 			// Opens the new row's name cell for typing straight away.
 			this.gridStations.BeginEdit(true);
 			this.setButtonStates();
@@ -220,6 +220,7 @@ namespace RadioPlayer
 			this.gridStations.CellEndEdit += new DataGridViewCellEventHandler(this.gridStations_CellEndEdit);
 			this.gridStations.CellValueChanged += new DataGridViewCellEventHandler(this.gridStations_CellValueChanged);
 			this.gridStations.CurrentCellChanged += new EventHandler(this.gridStations_CurrentCellChanged);
+			this.gridStations.SelectionChanged += new EventHandler(this.gridStations_CurrentCellChanged);
 			// 
 			// colName
 			// 
