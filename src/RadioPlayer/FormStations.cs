@@ -122,7 +122,7 @@ namespace RadioPlayer
 
 				this.gridStations.Rows.Remove(row);
 				this.gridStations.Rows.Insert(newIdx, row);
-				row.Cells[col].Selected = true;
+				this.gridStations.CurrentCell = row.Cells[col];
 			}
 			finally
 			{

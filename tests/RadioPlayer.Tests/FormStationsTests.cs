@@ -99,6 +99,7 @@ namespace RadioPlayer.Tests
 			var grid = this.open(TwoStations);
 			grid.CurrentCell = grid.Rows[1].Cells[1];
 			this.tool("btnUp").PerformClick();
+			Assert.Same(grid.Rows[0].Cells[1], grid.CurrentCell);
 			this.clickOK();
 			grid = this.open();
 			Assert.Equal(new[] { "B http://b", "A http://a" }, rows(grid));

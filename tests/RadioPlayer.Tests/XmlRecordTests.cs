@@ -21,5 +21,13 @@ namespace RadioPlayer.Tests
 			rec["name"] = (string) null;
 			Assert.Equal("<station><order>8</order></station>", rec.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
 		}
+
+		[Fact]
+		public void XPathCreate_FindsAnExistingStepWhoseValueHoldsABracket()
+		{
+			var rec = XmlRecord.Parse("<stations><station name=\"a]b\" /></stations>");
+			rec.XPathRecord("station[@name='a]b']/url", XmlFindOption.Create);
+			Assert.Equal("<stations><station name=\"a]b\"><url /></station></stations>", rec.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+		}
 	}
 }

@@ -456,7 +456,8 @@ namespace GalbeRio.Lib3
                 if (s.IndexOf(']') > 0)
                 {
                     // A ']' inside a quoted value would end the lazy "\[.*?\]" match early, so it
-                    // is swapped for a placeholder here and restored when the field is written.
+                    // is swapped for a placeholder here and restored for the lookup and when the
+                    // field is written.
                     fullPath = fullPath.Replace(s, s.Replace("]", "&#005D;"));
                 }
             }
@@ -464,7 +465,7 @@ namespace GalbeRio.Lib3
             foreach (Match m in Regex.Matches(fullPath, @"(\w+)(\[.*?\]|)"))
             {
                 var path = m.Groups[0].Value;
-                var r2 = rec.XPathRecord(path);
+                var r2 = rec.XPathRecord(path.Replace("&#005D;", "]"));
                 if (r2.Exists)
                 {
                     rec = r2;

@@ -177,7 +177,7 @@ namespace GalbeRio.Lib3
 
 		public override int GetHashCode()
 		{
-			return Value.GetHashCode();
+			return Value == null ? 0 : Value.GetHashCode();
 		}
 
 		public bool Exists
