@@ -38,7 +38,7 @@ namespace GalbeRio.Lib3
                     if (o is XmlValue)
                     {
                         var val = (XmlValue) o;
-                        this[val.FieldName] = (XmlValue) val.FieldValue;
+                        this[val.FieldName] = val.FieldValue;
                     }
                     else if (o is XmlRecord)
                     {
@@ -64,8 +64,7 @@ namespace GalbeRio.Lib3
 
         public static XmlRecord Parse(string xml)
         {
-            var rec = new XmlRecord(XElement.Parse(xml));
-            return rec;
+            return new XmlRecord(XElement.Parse(xml));
         }
 
         #endregion
@@ -196,8 +195,7 @@ namespace GalbeRio.Lib3
 
         public static XmlRecord Load(TextReader reader)
         {
-            var rec = new XmlRecord(XElement.Load(reader));
-            return rec;
+            return new XmlRecord(XElement.Load(reader));
         }
 
         public void Move(XmlRecord newParent)
