@@ -142,8 +142,7 @@ namespace RadioPlayer
 				return;
 			var row = (StationRow) this.gridStations.Rows[e.RowIndex];
 			var st = row.Station;
-			var cell = this.gridStations.Rows[e.RowIndex].Cells[e.ColumnIndex];
-			var val = (string) cell.Value;
+			var val = (string) row.Cells[e.ColumnIndex].Value;
 			switch (e.ColumnIndex)
 			{
 				case 0: st.Name = val; break;
